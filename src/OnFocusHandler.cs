@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class OnFocushandler : MonoBehaviour {
+
+    private void OnEnable()
+    {
+        // Clears the field each time it is enabled so earlier input does not show on reopening.
+        GetComponent<InputField>().text = "";
+    }
+
+}
