@@ -17,7 +17,7 @@ using System.Linq.Expressions;
 
 public class APIhandler : MonoBehaviour
 {
-    [SerializeField] public string loginApi;
+    [SerializeField] public string loginApi = "player_api.php?";
 
     [HeaderAttribute("URL")]
     [SerializeField]
@@ -26,16 +26,16 @@ public class APIhandler : MonoBehaviour
 
     [SerializeField] private string NETWORKURL;
 
-    [SerializeField] private string channelApi;
-    [SerializeField] private string live_categories;
-    [SerializeField] private string movie_categories;
-    [SerializeField] private string series_categories;
-    [SerializeField] private string live_StreamAPI;
-    [SerializeField] private string movie_StreamAPI;
-    [SerializeField] private string series_StreamAPI;
+    [SerializeField] private string channelApi = "player_api.php?";
+    [SerializeField] private string live_categories = "&action=get_live_categories";
+    [SerializeField] private string movie_categories = "&action=get_vod_categories";
+    [SerializeField] private string series_categories = "&action=get_series_categories";
+    [SerializeField] private string live_StreamAPI = "&action=get_live_streams";
+    [SerializeField] private string movie_StreamAPI = "&action=get_vod_streams";
+    [SerializeField] private string series_StreamAPI = "&action=get_series";
     [SerializeField] private string Movie_InfoAPI;
-    [SerializeField] private string Series_EpisodeAPI;
-    [SerializeField] private string EPG_Api;
+    [SerializeField] private string Series_EpisodeAPI = "&action=get_series_info&series_id=";
+    [SerializeField] private string EPG_Api = "xmltv.php?";
 
     public USERDATA logininfo;
 
