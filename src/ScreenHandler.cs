@@ -38,10 +38,7 @@ public class ScreenHandler : MonoBehaviour
 
     public void ShowManageUsers()
     {
-        for (int i = UserCardList.childCount - 1; i >= 0; i--)
-        {
-            Destroy(UserCardList.GetChild(i).gameObject);
-        }
+        ClearList(UserCardList);
         foreach (USERDATA user in DataHandler.GetUsersdata().Values)
         {
             ManageUser card = Instantiate(UserCardPrefab, UserCardList);
@@ -109,12 +106,17 @@ public class ScreenHandler : MonoBehaviour
         yield break;
     }
 
-    void FillList(Transform list, List<string> texts)
+    void ClearList(Transform list)
     {
         for (int i = list.childCount - 1; i >= 0; i--)
         {
             Destroy(list.GetChild(i).gameObject);
         }
+    }
+
+    void FillList(Transform list, List<string> texts)
+    {
+        ClearList(list);
         foreach (string text in texts)
         {
             Text item = Instantiate(ListItemPrefab, list);
