@@ -206,6 +206,7 @@ public class APIhandler : MonoBehaviour
                 Debug.Log(www1.error);
                 PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-1).ToString());
                 StopAllCoroutines();
+                yield break;
             }
             else
             {
@@ -218,7 +219,7 @@ public class APIhandler : MonoBehaviour
                     else
                     {
                         byte[] decompressed = Decompress(www1.downloadHandler.data);
-                        string sRet = System.Text.Encoding.ASCII.GetString(decompressed);
+                        string sRet = System.Text.Encoding.UTF8.GetString(decompressed);
                         StartCoroutine(Processjson_ServerAPI(sRet, "Live_Stream"));
                     }
                 }
@@ -237,6 +238,7 @@ public class APIhandler : MonoBehaviour
                 Debug.Log(www1.error);
                 PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-1).ToString());
                 StopAllCoroutines();
+                yield break;
             }
             else
             {
@@ -250,7 +252,7 @@ public class APIhandler : MonoBehaviour
                     else
                     {
                         byte[] decompressed = Decompress(www1.downloadHandler.data);
-                        string sRet = System.Text.Encoding.ASCII.GetString(decompressed);
+                        string sRet = System.Text.Encoding.UTF8.GetString(decompressed);
                         StartCoroutine(Processjson_ServerAPI(sRet, "Movie_Stream"));
                     }
                 }
@@ -270,6 +272,7 @@ public class APIhandler : MonoBehaviour
                 Debug.Log(www1.error);
                 PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-1).ToString());
                 StopAllCoroutines();
+                yield break;
             }
             else
             {
@@ -282,7 +285,7 @@ public class APIhandler : MonoBehaviour
                     else
                     {
                         byte[] decompressed = Decompress(www1.downloadHandler.data);
-                        string sRet = System.Text.Encoding.ASCII.GetString(decompressed);
+                        string sRet = System.Text.Encoding.UTF8.GetString(decompressed);
                         StartCoroutine(Processjson_ServerAPI(sRet, "Series_Stream"));
                     }
                 }
@@ -303,6 +306,7 @@ public class APIhandler : MonoBehaviour
                 Debug.Log(www1.error);
                 PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-1).ToString());
                 StopAllCoroutines();
+                yield break;
             }
             else
             {
@@ -315,7 +319,7 @@ public class APIhandler : MonoBehaviour
                     else
                     {
                         byte[] decompressed = Decompress(www1.downloadHandler.data);
-                        string sRet = System.Text.Encoding.ASCII.GetString(decompressed);
+                        string sRet = System.Text.Encoding.UTF8.GetString(decompressed);
                         StartCoroutine(Processjson_ServerAPI(sRet, "Live_Cat"));
                     }
                 }
@@ -335,6 +339,7 @@ public class APIhandler : MonoBehaviour
                 Debug.Log(www1.error);
                 PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-1).ToString());
                 StopAllCoroutines();
+                yield break;
             }
             else
             {
@@ -348,7 +353,7 @@ public class APIhandler : MonoBehaviour
                     else
                     {
                         byte[] decompressed = Decompress(www1.downloadHandler.data);
-                        string sRet = System.Text.Encoding.ASCII.GetString(decompressed);
+                        string sRet = System.Text.Encoding.UTF8.GetString(decompressed);
                         StartCoroutine(Processjson_ServerAPI(sRet, "Movie_Cat"));
                     }
                 }
@@ -367,6 +372,7 @@ public class APIhandler : MonoBehaviour
                 Debug.Log(www1.error);
                 PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-1).ToString());
                 StopAllCoroutines();
+                yield break;
             }
             else
             {
@@ -379,7 +385,7 @@ public class APIhandler : MonoBehaviour
                     else
                     {
                         byte[] decompressed = Decompress(www1.downloadHandler.data);
-                        string sRet = System.Text.Encoding.ASCII.GetString(decompressed);
+                        string sRet = System.Text.Encoding.UTF8.GetString(decompressed);
                         StartCoroutine(Processjson_ServerAPI(sRet, "Series_Cat"));
                     }
                 }
@@ -559,7 +565,7 @@ public class APIhandler : MonoBehaviour
                     TempSerStream.episode_run_time = null;
                 }
 
-                if (jsonString.Contains("episode_run_time"))
+                if (jsonString.Contains("category_id"))
                 {
                     if (data[i]["category_id"] != null)
                     {
@@ -768,7 +774,7 @@ public class APIhandler : MonoBehaviour
 
         for (int i = 0; i < GameController.Instance.CurrentFavData.RecentWatchEpisode.Count; i++)
         {
-            Episode tempEp = GameController.Instance.CurrentUserChannels.available_episodes.Find(x => x.id == GameController.Instance.CurrentFavData.RecentWatchEpisode[i].SeriesStreamid.ToString());
+            AvailableChannel_Stream tempEp = GameController.Instance.CurrentUserChannels.available_channels_SeriesStream.Find(x => x.series_id == GameController.Instance.CurrentFavData.RecentWatchEpisode[i].SeriesStreamid);
             if (tempEp == null)
             {
                 GameController.Instance.CurrentFavData.RecentWatchEpisode.Remove(GameController.Instance.CurrentFavData.RecentWatchEpisode[i]);
@@ -948,7 +954,7 @@ public class APIhandler : MonoBehaviour
                         TempEp.custom_sid = null;
                     }
 
-                    if (!string.IsNullOrEmpty(data["episodes"][i][j]["added"].ToString()))
+                    if (!string.IsNullOrEmpty(data["episodes"][i][j]["added"]?.ToString()))
                     { 
                             if (data["episodes"][i][j]["added"] != null)
                         {
@@ -1131,7 +1137,7 @@ public class APIhandler : MonoBehaviour
                     tempProgram.start = objNodeList[i].SelectSingleNode("@start").Value;
                     tempProgram.stop = objNodeList[i].SelectSingleNode("@stop").Value;
                     tempProgram.title = objNodeList[i].SelectSingleNode("title").InnerText;
-                    tempProgram.desc = objNodeList[i].SelectSingleNode("desc").InnerText;
+                    tempProgram.desc = objNodeList[i].SelectSingleNode("desc")?.InnerText;
                     GameController.Instance.CurrentEPGData.epgProgramme.Add(tempProgram);
                 }
             
@@ -1243,7 +1249,7 @@ public class APIhandler : MonoBehaviour
                     {
                         string[] templines = lines[i].Split('"');
                         int index = templines.ToList().IndexOf(" tvg-logo=");
-                        string templogo = templines[index + 1];
+                        string templogo = index < 0 ? "" : templines[index + 1];
                         string tempgroup = templines[templines.ToList().IndexOf(" group-title=") + 1];
 
                         if (templines.Contains(" group-title="))

@@ -24,6 +24,9 @@ public class ManageUser : MonoBehaviour,IPointerClickHandler,IPointerEnterHandle
         nickname_text.text = userdata.user_info.nickName;
         Url_txt.text = userdata.server_info.url;
         userName_text.text = userdata.user_info.username;
+        M3UImage.SetActive(false);
+        userName_text.gameObject.SetActive(true);
+        usertxt.SetActive(true);
 
         // The "Portal" pref identifies the active profile: username followed by url for server
         // logins, the bare username for playlist profiles. This format must match what Login and

@@ -65,6 +65,8 @@ public class BranchTests : HostTest
         favourites.FavLive.Add(new AvailableChannel { name = "Gone", stream_id = 999, category_id = "1" });
         favourites.FavSeries.Add(new AvailableChannel_Stream { name = "Office Days", series_id = 301, category_id = "1" });
         favourites.RecentWatchMovies.Add(new RecentMovie { MovieStreamid = 998 });
+        favourites.RecentWatchEpisode.Add(new RecentEpisode { SeriesStreamid = 301 });
+        favourites.RecentWatchEpisode.Add(new RecentEpisode { SeriesStreamid = 399 });
         DataHandler.SaveFav(new Dictionary<string, FAVDATA> { [Key] = favourites });
         Login();
         string lists = Run("show");
@@ -73,10 +75,11 @@ public class BranchTests : HostTest
         FAVDATA saved = DataHandler.GetFavInfo()[Key];
         Assert.Equal(new[] { 101 }, saved.FavLive.Select(f => f.stream_id));
         Assert.Empty(saved.RecentWatchMovies);
+        Assert.Equal(new[] { 301 }, saved.RecentWatchEpisode.Select(e => e.SeriesStreamid));
     }
 
     [Fact]
-    public void EpgAfterADueRefreshAndOnBadGuideData()
+    public void EpgAfterADueRefreshAndWithAProgrammeWithoutDesc()
     {
         Login();
         PlayerPrefs.SetString("ChannelAutoUpdate", DateTime.Now.AddDays(-2).ToString());
@@ -85,7 +88,8 @@ public class BranchTests : HostTest
         Assert.True(due.IndexOf("toast: Channels updated") < due.IndexOf("toast: EPG installed - 4"));
 
         EditData(", \"desc\": \"Football, live.\"", "");
-        Assert.Contains("Please delete cache and try again!", Run("epg"));
+        Assert.Contains("toast: EPG installed - 4", Run("epg"));
+        Assert.Null(DataHandler.GetEpgInfo()[Key].epgProgramme[3].desc);
     }
 }
 
@@ -96,9 +100,10 @@ public class GzipPanelTests : HostTest
     [Fact]
     public void RefreshDecompressesGzipLists()
     {
+        EditData("\"Sports\"", "\"Sportés\"");
         Assert.Contains("toast: Channels updated", Run($"login {Panel} demo demo123"));
         string lists = Run("show");
-        Assert.Contains("live: FAVOURITES (0), News (2), Sports (1), UNCATEGORIES (1)", lists);
+        Assert.Contains("live: FAVOURITES (0), News (2), Sportés (1), UNCATEGORIES (1)", lists);
         Assert.Contains("series: FAVOURITES (0), Comedy (1), UNCATEGORIES (0)", lists);
     }
 }

@@ -98,6 +98,7 @@ public class JobTests : HostTest
     {
         Login();
         EditData("\"Sports\"", "\"Sport\"");
+        EditData("\"episode_run_time\": \"25\", ", "");
         Assert.Contains("toast: Channels updated", Run("refresh"));
         string lists = Run("show");
         Assert.Contains("live: FAVOURITES (0), News (2), Sport (1), UNCATEGORIES (1)", lists);
@@ -122,6 +123,7 @@ public class JobTests : HostTest
     public void J9_SeriesEpisodesAsListOrInfo()
     {
         Login();
+        EditData("\"added\": \"1700000200\"", "\"added\": null");
         string list = Run("series 301");
         Assert.Contains("CategoryListPanel", list);
         Assert.Contains("Item: SEASON 1 (2)", list);

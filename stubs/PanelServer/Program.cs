@@ -7,6 +7,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Xml.Linq;
@@ -18,6 +20,9 @@ public static class PanelServer
         ["get_live_categories"] = "live_categories", ["get_vod_categories"] = "vod_categories", ["get_series_categories"] = "series_categories",
         ["get_live_streams"] = "live_streams", ["get_vod_streams"] = "vod_streams", ["get_series"] = "series",
     };
+
+    // The lists carry names as raw UTF-8, not as \u escapes, as many panels send them.
+    static readonly JsonSerializerOptions RawText = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     public static void Main(string[] args)
     {
@@ -73,7 +78,7 @@ public static class PanelServer
                 else if (Lists.ContainsKey(action))
                 {
                     JsonArray items = data[Lists[action]].AsArray();
-                    body = new JsonArray(items.Select(i => Without(i, "info", "episodes")).ToArray()).ToJsonString();
+                    body = new JsonArray(items.Select(i => Without(i, "info", "episodes")).ToArray()).ToJsonString(RawText);
                     list = true;
                 }
                 else
