@@ -56,7 +56,6 @@ public class APIhandler : MonoBehaviour
 
     IEnumerator Login(string userName, string userPassword, string link, string nickName)
     {
-        WWWForm Loginform = new WWWForm();
         BaseURL = link;
         string url = link + "/" + loginApi + "username=" + userName + "&password=" + userPassword;
         using (WWW www = new WWW(url))
@@ -182,8 +181,6 @@ public class APIhandler : MonoBehaviour
         GetComponent<UIController>().ProgressBar.SetActive(false);
         GameController.Instance.IsUpdationCompleted = false;
         UpdateDdialog = DialogManager.ShowProgressLinear(GetComponent<Language>().RefreshLoaderPopup, GetComponent<Language>().RefreshLoaderPopupHeader, MaterialIconHelper.GetIcon(MaterialIconEnum.HOURGLASS_EMPTY), false);
-
-        WWWForm ChannelAPIform = new WWWForm();
 
         BaseURL = baseUrl;
       
@@ -798,7 +795,6 @@ public class APIhandler : MonoBehaviour
     public IEnumerator Movie_Info(string streamId)
     {
        
-        WWWForm serverform = new WWWForm();
         var url = CreateURL();
         var url_SeriesAPI = url + "/" + loginApi + "username=" + GameController.Instance.CurrentUserData.user_info.username + "&password=" + GameController.Instance.CurrentUserData.user_info.password + "&action=get_vod_info&vod_id=" + streamId;
         using (UnityWebRequest www6 = UnityWebRequest.Get(url_SeriesAPI))
@@ -837,7 +833,6 @@ public class APIhandler : MonoBehaviour
 
     public IEnumerator GetEpisode(string seriesID)
     {
-        WWWForm Episodeform = new WWWForm();
         string url = CreateURL();
         string url_Episode = url + "/" + loginApi + "username=" + GameController.Instance.CurrentUserData.user_info.username + "&password=" + GameController.Instance.CurrentUserData.user_info.password + Series_EpisodeAPI + seriesID;
       
@@ -1091,7 +1086,6 @@ public class APIhandler : MonoBehaviour
         EpgLoaderDialog = DialogManager.ShowProgressLinear(GetComponent<Language>().EpgLoader, GetComponent<Language>().EpgPopupHeader, MaterialIconHelper.GetIcon(MaterialIconEnum.HOURGLASS_EMPTY), false);
         GameController.Instance.DeleteEpgBinFile();
      
-        WWWForm Epgform = new WWWForm();
         string url = CreateURL();
         string url_EPG = url + "/" + EPG_Api + "username=" + GameController.Instance.CurrentUserData.user_info.username + "&password=" + GameController.Instance.CurrentUserData.user_info.password;
 
@@ -1165,7 +1159,6 @@ public class APIhandler : MonoBehaviour
 
     public IEnumerator Catchup(int streamid,string name)
     {
-        WWWForm Catchupformform = new WWWForm();
         string url = CreateURL();
         string url_Catchup = url + "/player_api.php?username=" + GameController.Instance.CurrentUserData.user_info.username + "&password=" + GameController.Instance.CurrentUserData.user_info.password + "&action=get_simple_data_table&stream_id="+ streamid;
 
@@ -1195,7 +1188,6 @@ public class APIhandler : MonoBehaviour
 
     IEnumerator LoginM3U(string url, string nickName)
     {
-        WWWForm Loginform = new WWWForm();
       
         using (WWW www = new WWW(url))
         {

@@ -59,7 +59,6 @@ public class ManageUser : MonoBehaviour,IPointerClickHandler,IPointerEnterHandle
 
     IEnumerator Login()
     {
-        WWWForm form = new WWWForm();
         // Username and password are escaped so characters such as "&" or "=" cannot split the
         // query; null becomes an empty value.
         string urlString = userdata.server_info.serverurl + "/" + GameController.Instance.APIhandlerInstance.loginApi + "username=" + System.Uri.EscapeDataString(userdata.user_info.username ?? "") + "&password=" + System.Uri.EscapeDataString(userdata.user_info.password ?? "");

@@ -1,4 +1,4 @@
-// Stand-in for Unity's web classes (WWW, WWWForm, UnityEngine.Networking): plain HTTP GETs with HttpClient,
+// Stand-in for Unity's web classes (WWW, UnityEngine.Networking): plain HTTP GETs with HttpClient,
 // no automatic gzip decompression, finished when the coroutine that yields them resumes.
 using System;
 using System.Net.Http;
@@ -34,8 +34,6 @@ namespace UnityEngine
         public bool httpError => networkError == null && code >= 400;
         public string text => Encoding.UTF8.GetString(data);
     }
-
-    public class WWWForm { }
 
     public class WWW : YieldInstruction, IDisposable
     {
