@@ -1036,8 +1036,7 @@ public class APIhandler : MonoBehaviour
 
     string CreateClientUrl()
     {
-        string url = logininfo.server_info.serverurl;
-        return url;
+        return logininfo.server_info.serverurl;
     }
 
     string CreateURL()
@@ -1047,16 +1046,15 @@ public class APIhandler : MonoBehaviour
 
     void FindNonCategoryChannel(List<AvailableChannel> channels)
     {
-        List<AvailableChannel> TempAvailableChannels = channels;
         for (int i = 0; i < GameController.Instance.CurrentUserChannels.categories_LiveStream.Count; i++)
         {
-            for (int j = 0; j < TempAvailableChannels.Count; j++)
+            for (int j = 0; j < channels.Count; j++)
             {
-                TempAvailableChannels.RemoveAt(j);
+                channels.RemoveAt(j);
             }
         }
         GameController.Instance.CurrentUserChannels.categories_LiveStream.Add(new Categories(null,"UNCATEGORIES",0));
-        GameController.Instance.CurrentUserChannels.categories_LiveStream[GameController.Instance.CurrentUserChannels.categories_LiveStream.Count - 1].Init(TempAvailableChannels);
+        GameController.Instance.CurrentUserChannels.categories_LiveStream[GameController.Instance.CurrentUserChannels.categories_LiveStream.Count - 1].Init(channels);
     }
 
     public void InstallEPG()
@@ -1066,7 +1064,7 @@ public class APIhandler : MonoBehaviour
         GameController.Instance.ScreenHandlerInstance.ShowDashBoard();
         if (PlayerPrefs.GetInt("PlayerChannelAutoUpdate") == 0)
         {
-            if (int.Parse((DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("ChannelAutoUpdate"))).Days.ToString()) / 1 >= 1)
+            if ((DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("ChannelAutoUpdate"))).Days >= 1)
             {
                 GameController.Instance.ScreenHandlerInstance.CheckUpdation(true,true);
             }
@@ -1118,8 +1116,7 @@ public class APIhandler : MonoBehaviour
 
             if (xmlString.Contains("</programme>"))
             {
-                var nd = xmlString.Remove(xmlString.LastIndexOf("</programme>"));
-                xmlString = nd + "</programme></tv>";
+                xmlString = xmlString.Remove(xmlString.LastIndexOf("</programme>")) + "</programme></tv>";
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(xmlString);
                 
@@ -1237,7 +1234,7 @@ public class APIhandler : MonoBehaviour
                 GameController.Instance.AllM3UCategory.Clear();
                 for (int i = 0; i < lines.Length; i++)
                 {
-                    if (lines[i].ToString().StartsWith("EXTINF:-1"))
+                    if (lines[i].StartsWith("EXTINF:-1"))
                     {
                         string[] templines = lines[i].Split('"');
                         int index = templines.ToList().IndexOf(" tvg-logo=");
