@@ -796,8 +796,8 @@ public class APIhandler : MonoBehaviour
     {
        
         var url = CreateURL();
-        var url_SeriesAPI = url + "/" + loginApi + "username=" + GameController.Instance.CurrentUserData.user_info.username + "&password=" + GameController.Instance.CurrentUserData.user_info.password + "&action=get_vod_info&vod_id=" + streamId;
-        using (UnityWebRequest www6 = UnityWebRequest.Get(url_SeriesAPI))
+        var url_MovieInfo = url + "/" + loginApi + "username=" + GameController.Instance.CurrentUserData.user_info.username + "&password=" + GameController.Instance.CurrentUserData.user_info.password + "&action=get_vod_info&vod_id=" + streamId;
+        using (UnityWebRequest www6 = UnityWebRequest.Get(url_MovieInfo))
         {
             yield return www6.SendWebRequest();
            
