@@ -238,7 +238,7 @@ public static class Host
     {
         GameObject field = Child(parent, name);
         InputField input = field.AddComponent<InputField>();
-        field.AddComponent<OnFocushandler>();
+        field.AddComponent<OnFocusHandler>();
         return input;
     }
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class OnFocushandler : MonoBehaviour {
+public class OnFocusHandler : MonoBehaviour {
 
     private void OnEnable()
     {
