@@ -12,7 +12,7 @@ public class JobTests : HostTest
     string Login(string nick = "") => Run($"login {Panel} demo demo123 {nick}");
 
     [Fact]
-    public void J1_FirstStartShowsLoginThenSavedProfiles()
+    public void FirstStartShowsLoginThenSavedProfiles()
     {
         Assert.Contains("LoginPanel", StartScreen);
         Assert.DoesNotContain("ManageUserPanel", StartScreen);
@@ -23,7 +23,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J2_ServerLoginSavesProfileAndFetchesChannels()
+    public void ServerLoginSavesProfileAndFetchesChannels()
     {
         string screen = Login("Home");
         Assert.Contains("toast: User added", screen);
@@ -35,7 +35,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J3_M3ULoginParsesPlaylist()
+    public void M3ULoginParsesPlaylist()
     {
         string screen = Run("m3u " + Playlist + " Tv");
         Assert.Contains("toast: User added", screen);
@@ -46,7 +46,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J4_OpeningSavedProfiles()
+    public void OpeningSavedProfiles()
     {
         Login();
         Run("m3u " + Playlist);
@@ -61,7 +61,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J5_DeletingTheActiveProfile()
+    public void DeletingTheActiveProfile()
     {
         string other = Playlist.Replace("output=ts", "output=m3u8");
         Run("m3u " + Playlist);
@@ -76,7 +76,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J6_ProfileCardsShowMarkers()
+    public void ProfileCardsShowMarkers()
     {
         Login("Home");
         Run("m3u " + Playlist + " Tv");
@@ -94,7 +94,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J7_RefreshReadsBothCategoryIdForms()
+    public void RefreshReadsBothCategoryIdForms()
     {
         Login();
         EditData("\"Sports\"", "\"Sport\"");
@@ -108,7 +108,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J8_MovieInfo()
+    public void MovieInfo()
     {
         Login();
         string screen = Run("movie 201");
@@ -120,7 +120,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J9_SeriesEpisodesAsListOrInfo()
+    public void SeriesEpisodesAsListOrInfo()
     {
         Login();
         EditData("\"added\": \"1700000200\"", "\"added\": null");
@@ -135,7 +135,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J10_EpgInstall()
+    public void EpgInstall()
     {
         Login();
         string screen = Run("epg");
@@ -146,7 +146,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J11_CatchupDates()
+    public void CatchupDates()
     {
         Login();
         string screen = Run("catchup 101 News One");
@@ -160,7 +160,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J12_PointerEffects()
+    public void PointerEffects()
     {
         Login();
         string hover = Run("pointer enter menu");
@@ -175,7 +175,7 @@ public class JobTests : HostTest
     }
 
     [Fact]
-    public void J13_SpinnerTurnsClockwiseAndFormsOpenEmpty()
+    public void SpinnerTurnsClockwiseAndFormsOpenEmpty()
     {
         UIController ui = GameController.Instance.UIControllerInstance;
         ui.ProgressBar.SetActive(true);
